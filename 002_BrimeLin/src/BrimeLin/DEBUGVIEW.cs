@@ -1,0 +1,13 @@
+using System.Diagnostics;
+
+namespace BrimeLin
+{
+    public class DEBUGVIEW
+    {
+        [Conditional("DEBUG")]
+        [Conditional("TRACE")]
+        public static void DebugView(string strDebug, params object[] args)
+        {
+        }
+    }
+}
