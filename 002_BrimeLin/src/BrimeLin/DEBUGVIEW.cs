@@ -8,6 +8,7 @@ namespace BrimeLin
         [Conditional("TRACE")]
         public static void DebugView(string strDebug, params object[] args)
         {
+            Trace.WriteLine(string.Format(strDebug, args));
         }
     }
 }

@@ -1,0 +1,8 @@
+namespace BrimeLin
+{
+    public enum BurnInState
+    {
+        FAIL,
+        SUCESS
+    }
+}
