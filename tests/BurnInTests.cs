@@ -11,7 +11,7 @@ namespace Tests
     {
         private static BurnIn InitBurnIn(string strCameras)
         {
-            string strFolder = GUIControllTests.EnterTempFolder("<FWUPdate><TestInfo Name=\"Cam\"/></FWUPdate>");
+            string strFolder = GUIControllTests.EnterTempFolder("<FWUPdate><TestInfo Name=\"Cam\" Log=\"true\"/></FWUPdate>");
             File.WriteAllText("cameras.txt", strCameras);
             Environment.SetEnvironmentVariable("UVC_DEVICES", Path.Combine(strFolder, "cameras.txt"));
             Directory.CreateDirectory("FW");

@@ -122,6 +122,12 @@ namespace FenveVio
                 nResult = BurnInState.FAIL;
             }
 
+            if (oExecuteProgram != null)
+            {
+                oExecuteProgram.WaitForExit(5000);
+                oExecuteProgram.Dispose();
+            }
+
             if (!SetUVCExtension(false))
                 return -1;
 
@@ -143,6 +149,7 @@ namespace FenveVio
                     UVCExtensionMethod oMethod = new UVCExtensionMethod();
                     if (oMethod.Init())
                         bResult = oMethod.SetLedControll2Nuc100(bBeforeBurn);
+                    oMethod.Dispose();
                     Thread.Sleep(500);
                 }
                 while (!bResult && nCount <= 5); // Retry 5 times max.
@@ -157,7 +164,7 @@ namespace FenveVio
             }
             catch (System.Exception)
             {
-                //Ignore error.
+                return false;
             }
             return true;
         }
@@ -187,7 +194,7 @@ namespace FenveVio
             }
 
             m_BurnTestInfo = GetFWBurnTestInfo();
-            if (m_BurnTestInfo.bExist && !File.Exists("Test_" + m_BurnTestInfo.strDllName + "_NUC100.txt"))
+            if (m_BurnTestInfo.bExist && m_BurnTestInfo.bWriteLog && !File.Exists("Test_" + m_BurnTestInfo.strDllName + "_NUC100.txt"))
             {
                 using (TextWriter tw = new StreamWriter("Test_" + m_BurnTestInfo.strDllName + "_NUC100.txt")) { }
             }
@@ -201,10 +208,12 @@ namespace FenveVio
             String current_version = "";
 
             //Check whether the device exist.
-            var objUVCExtension = new UVCExtensionMethod();
-            if (!objUVCExtension.bIsAnyDeviceExist())
+            using (var objUVCExtension = new UVCExtensionMethod())
             {
-                return current_version;
+                if (!objUVCExtension.bIsAnyDeviceExist())
+                {
+                    return current_version;
+                }
             }
 
             try
@@ -258,6 +267,7 @@ namespace FenveVio
             if (oExecuteProgram != null)
             {
                 oExecuteProgram.WaitForExit(5000);
+                oExecuteProgram.Dispose();
             }
 
             return current_version;
@@ -312,7 +322,8 @@ namespace FenveVio
             {
                 try
                 {
-                    CopyDirectory(Path.Combine(strSource, oDirectoryInfo.Name), Path.Combine(strDestination, oDirectoryInfo.Name));
+                    if (!CopyDirectory(Path.Combine(strSource, oDirectoryInfo.Name), Path.Combine(strDestination, oDirectoryInfo.Name)))
+                        return false;
                 }
                 catch (System.Exception)
                 {
@@ -362,7 +373,7 @@ namespace FenveVio
         private void KillProcess(string ProcessName)
         {
             FileInfo oInfo = new FileInfo(ProcessName);
-            ProcessName = oInfo.Name.Replace(oInfo.Extension, "");
+            ProcessName = Path.GetFileNameWithoutExtension(oInfo.Name);
             Process current = Process.GetCurrentProcess();
             Process[] pProcess = Process.GetProcessesByName(ProcessName);
             for (int i = 0; i < pProcess.Length; ++i)
@@ -495,7 +506,7 @@ namespace FenveVio
         {
             try
             {
-                if (m_BurnTestInfo.bExist)
+                if (m_BurnTestInfo.bExist && m_BurnTestInfo.bWriteLog)
                 {
                     if (!File.Exists("Test_" + m_BurnTestInfo.strDllName + "_NUC100.txt"))
                     {

@@ -6,7 +6,7 @@ using BrimeLin;
 
 namespace PriveZo.UVCExtension
 {
-    public class UVCExtensionMethod
+    public class UVCExtensionMethod : IDisposable
     {
         UVCDeviceControl.CUVCDeviceControl UVCDeviceControl = new UVCDeviceControl.CUVCDeviceControl();
         List<String> strDeviceList = new List<string>();
@@ -60,6 +60,7 @@ namespace PriveZo.UVCExtension
         public bool SetLedControll2Nuc100(bool bBeforeBurn = true)
         {
             bool bSetResult = false;
+            bool bAllSet = true;
             try
             {
                 // Set Case
@@ -109,6 +110,8 @@ namespace PriveZo.UVCExtension
                             StringBuilder strDisplayname = new StringBuilder(CurrentDevice.Length);
                             strDisplayname.Append(CurrentDevice);
                             bSetResult = UVCDeviceControl.SetExtensionUnit(strDisplayname, 11, hexArray, nSize);
+                            if (!bSetResult)
+                                bAllSet = false;
 
                             DEBUGVIEW.DebugView("[BurnIn] Hex Setting Result => {0}", bSetResult.ToString());
                             System.Threading.Thread.Sleep(500);
@@ -120,7 +123,7 @@ namespace PriveZo.UVCExtension
             {
                 bSetResult = false;
             }
-            return bSetResult;
+            return bSetResult && bAllSet;
         }
 
         private String GetExtensionUnit(String CurrentDevice, int nExtensionID)
@@ -158,6 +161,11 @@ namespace PriveZo.UVCExtension
             {
             }
             return "";
+        }
+
+        public void Dispose()
+        {
+            UVCDeviceControl.Dispose();
         }
     }
 }
