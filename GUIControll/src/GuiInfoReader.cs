@@ -45,7 +45,7 @@ namespace GUIControll
                     // FWUPdate matches.
                     XmlNode ElementNode = oDoc.SelectSingleNode("FWUPdate");
                     oGuiInfo.strUpdateVersion = GetConfigVersion(ElementNode.SelectSingleNode("BurnInConfig"));
-                    oGuiInfo.strGuiDllName = GetGioInfo(ElementNode.SelectSingleNode("GuiInfo"));
+                    oGuiInfo.strGuiDllName = GetGuiDllName(ElementNode.SelectSingleNode("GuiInfo"));
                     oGuiInfo.UrlList = GetUrlList(ElementNode.SelectSingleNode("UrlInfo"));
                 }
             }
@@ -53,7 +53,7 @@ namespace GUIControll
         }
 
         /// <summary>
-        /// Gives the node's version attribute, or an empty string when it is absent; GetGioInfo
+        /// Gives the node's version attribute, or an empty string when it is absent; GetGuiDllName
         /// does the same for the Name attribute.
         /// </summary>
         private string GetConfigVersion(XmlNode ElementNode)
@@ -67,13 +67,13 @@ namespace GUIControll
             return strVersion;
         }
 
-        private string GetGioInfo(XmlNode ElementNode)
+        private string GetGuiDllName(XmlNode ElementNode)
         {
             string strGuiDllName = "";
-            XmlAttribute AttributeVersion = ElementNode.Attributes["Name"];
-            if (AttributeVersion != null)
+            XmlAttribute AttributeName = ElementNode.Attributes["Name"];
+            if (AttributeName != null)
             {
-                strGuiDllName = AttributeVersion.Value;
+                strGuiDllName = AttributeName.Value;
             }
             return strGuiDllName;
         }
