@@ -40,14 +40,12 @@ namespace GUIControll
                 // nodes, before the document is built from it.
                 reader.MoveToContent();
                 oDoc.Load(reader);
-                {
-                    // XPath names are case-sensitive, so only a root element spelled exactly
-                    // FWUPdate matches.
-                    XmlNode ElementNode = oDoc.SelectSingleNode("FWUPdate");
-                    oGuiInfo.strUpdateVersion = GetConfigVersion(ElementNode.SelectSingleNode("BurnInConfig"));
-                    oGuiInfo.strGuiDllName = GetGuiDllName(ElementNode.SelectSingleNode("GuiInfo"));
-                    oGuiInfo.UrlList = GetUrlList(ElementNode.SelectSingleNode("UrlInfo"));
-                }
+                // XPath names are case-sensitive, so only a root element spelled exactly
+                // FWUPdate matches.
+                XmlNode ElementNode = oDoc.SelectSingleNode("FWUPdate");
+                oGuiInfo.strUpdateVersion = GetConfigVersion(ElementNode.SelectSingleNode("BurnInConfig"));
+                oGuiInfo.strGuiDllName = GetGuiDllName(ElementNode.SelectSingleNode("GuiInfo"));
+                oGuiInfo.UrlList = GetUrlList(ElementNode.SelectSingleNode("UrlInfo"));
             }
             return oGuiInfo;
         }

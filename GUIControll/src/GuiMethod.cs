@@ -79,7 +79,7 @@ namespace GUIControll
         /// </summary>
         public IGuiMethod GetBurnObj()
         {
-            return (IGui);
+            return IGui;
         }
 
         public void SetOnRedectEvent()

@@ -147,7 +147,7 @@ namespace PriveZo.UVCExtension
                 // Change byte array to hex value.
                 for (int i = 0; i < nSize; i++)
                 {
-                    String strValue = Convert.ToInt32(ArrayContent[i]).ToString("X");
+                    String strValue = ArrayContent[i].ToString("X");
                     if (!String.IsNullOrWhiteSpace(strHexValue))
                     {
                         strHexValue = String.Format("{0} {1}", strHexValue, strValue);
